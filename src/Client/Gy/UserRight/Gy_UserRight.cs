@@ -806,7 +806,7 @@ namespace ZENLEREX.Client.Gy
                         {
                             sParentCodes = sParentCodes.Remove(sParentCodes.Length - 1, 1);
                             string sRowFilter = "Code LIKE '" + sUserOrRole + "%' OR NameToChar LIKE '" + sUserOrRole + "%' OR (ParentCode = '' AND Code IN (" + sParentCodes + "))";
-                            Row = Dt_UserRoleData.Select("Code LIKE '" + sUserOrRole + "%' OR NameToChar LIKE '" + sUserOrRole + "%' OR (ParentCode = '' AND Code IN (" + sParentCodes + "))");
+                            Row = Dt_UserRoleData.Select("Code LIKE '" + sUserOrRole + "%' OR NameToChar LIKE '" + sUserOrRole + "%' OR (ParentCode = '' AND Code IN (" + sParentCodes + "))", "ParentCode");
                         }
                         break;
                     default://用户或者角色
