@@ -80,15 +80,18 @@ namespace ZENLEREX.WebService
             return null;
         }
 
-        //查找授权记录；单据权限的权限码为“单据编码-单据权限”
+        //权限码；单据权限为“单据编码-单据权限”
+        private static string RightKey(object RightCode, object BillRight)
+        {
+            return BillRight.ToString() == "" ? RightCode.ToString() : RightCode + "-" + BillRight;
+        }
+
+        //查找授权记录
         private DataRow FindGrant(DataSet data, string sCode, string sRightClass, string sRightKey)
         {
             foreach (DataRow dr in data.Tables["Grants"].Rows)
             {
-                string sKey = dr["RightCode"].ToString();
-                if (dr["BillRight"].ToString() != "")
-                    sKey = sKey + "-" + dr["BillRight"];
-                if (dr["Code"].ToString() == sCode && dr["RightClass"].ToString() == sRightClass && sKey == sRightKey)
+                if (dr["Code"].ToString() == sCode && dr["RightClass"].ToString() == sRightClass && RightKey(dr["RightCode"], dr["BillRight"]) == sRightKey)
                     return dr;
             }
             return null;
@@ -124,11 +127,7 @@ namespace ZENLEREX.WebService
             string sRightClass = GetRightClass(data, op["SelectCmB2"].ToString());
             string sRightKey = null;
             if (op["strbutRight"].ToString() == "0")
-            {
-                sRightKey = op["RightCode"].ToString();
-                if (op["RightIndex"].ToString() != "")
-                    sRightKey = sRightKey + "-" + op["RightIndex"];
-            }
+                sRightKey = RightKey(op["RightCode"], op["RightIndex"]);
             string sType = op["SelectCmB1"].ToString();
             DataTable dtObject = data.Tables[sType == "0" ? "Users" : "Roles"];
             foreach (DataRow dr in dtObject.Rows)
@@ -185,7 +184,7 @@ namespace ZENLEREX.WebService
             string sRightClass = GetRightClass(data, op["SelectCmB2"].ToString());
             string sRightCode = op["RightCode"].ToString();
             string sBillRight = op["BillRight"].ToString();
-            string sRightKey = sBillRight != "" ? sRightCode + "-" + sBillRight : sRightCode;
+            string sRightKey = RightKey(sRightCode, sBillRight);
             DataTable dtObject = InDataSet.Tables["BaseSetDataTable"];
             if (dtObject != null)
             {
