@@ -48,10 +48,10 @@ namespace ZENLEREX.WebService
                         dtReturn = AllProject(data, op);
                         break;
                     case "Gy_UserRight_SavePrjRight":
-                        dtReturn = SavePrjRight(data, InDataSet);
+                        dtReturn = SavePrjRight(data, op, InDataSet);
                         break;
                     case "Gy_UserRight_SavePrjLeft":
-                        dtReturn = SavePrjLeft(data, InDataSet);
+                        dtReturn = SavePrjLeft(data, op, InDataSet);
                         break;
                     default:
                         throw new Exception("未知的服务功能：" + InDataSet.DataSetName);
@@ -156,9 +156,8 @@ namespace ZENLEREX.WebService
         }
 
         //按对象授权：对象在该类别的权限改为TreeTable的各行
-        private DataTable SavePrjRight(DataSet data, DataSet InDataSet)
+        private DataTable SavePrjRight(DataSet data, DataRow op, DataSet InDataSet)
         {
-            DataRow op = InDataSet.Tables["OperationData"].Rows[0];
             string sCode = op["UserCode"].ToString();
             string sRightClass = GetRightClass(data, op["SelectCmB2"].ToString());
             DataTable dtGrants = data.Tables["Grants"];
@@ -178,24 +177,19 @@ namespace ZENLEREX.WebService
         }
 
         //按权限授权：NewFlag为1的对象授予该权限，为0的收回
-        private DataTable SavePrjLeft(DataSet data, DataSet InDataSet)
+        private DataTable SavePrjLeft(DataSet data, DataRow op, DataSet InDataSet)
         {
-            DataRow op = InDataSet.Tables["OperationData"].Rows[0];
             string sRightClass = GetRightClass(data, op["SelectCmB2"].ToString());
             string sRightCode = op["RightCode"].ToString();
             string sBillRight = op["BillRight"].ToString();
             string sRightKey = RightKey(sRightCode, sBillRight);
-            DataTable dtObject = InDataSet.Tables["BaseSetDataTable"];
-            if (dtObject != null)
+            foreach (DataRow dr in InDataSet.Tables["BaseSetDataTable"].Rows)
             {
-                foreach (DataRow dr in dtObject.Rows)
-                {
-                    DataRow drGrant = FindGrant(data, dr["Code"].ToString(), sRightClass, sRightKey);
-                    if (drGrant != null)
-                        data.Tables["Grants"].Rows.Remove(drGrant);
-                    if (dr["NewFlag"].ToString() == "1")
-                        data.Tables["Grants"].Rows.Add(new object[] { dr["Code"], sRightClass, sRightCode, sBillRight });
-                }
+                DataRow drGrant = FindGrant(data, dr["Code"].ToString(), sRightClass, sRightKey);
+                if (drGrant != null)
+                    data.Tables["Grants"].Rows.Remove(drGrant);
+                if (dr["NewFlag"].ToString() == "1")
+                    data.Tables["Grants"].Rows.Add(new object[] { dr["Code"], sRightClass, sRightCode, sBillRight });
             }
             data.WriteXml(sDataFile, XmlWriteMode.WriteSchema);
             return new DataTable("ReturnTable");
