@@ -97,14 +97,21 @@ namespace ZENLEREX.WebService
             return null;
         }
 
+        //结果表：编码、名称、上级编码和Flag，各列均为字符串
+        private static DataTable NewBaseSetDataTable(string sKeyField, string sNameField)
+        {
+            DataTable dt = new DataTable("BaseSetDataTable");
+            dt.Columns.Add(sKeyField);
+            dt.Columns.Add(sNameField);
+            dt.Columns.Add("ParentCode");
+            dt.Columns.Add("Flag");
+            return dt;
+        }
+
         //该类别所有权限，Flag标记对象拥有的权限
         private DataTable UserTree(DataSet data, DataRow op)
         {
-            DataTable dt = new DataTable("BaseSetDataTable");
-            dt.Columns.Add("RightCode");
-            dt.Columns.Add("RightName");
-            dt.Columns.Add("ParentCode");
-            dt.Columns.Add("Flag");
+            DataTable dt = NewBaseSetDataTable("RightCode", "RightName");
             string sRightClass = GetRightClass(data, op["SelectCmB2"].ToString());
             foreach (DataRow dr in data.Tables["Rights"].Rows)
             {
@@ -119,11 +126,7 @@ namespace ZENLEREX.WebService
         //用户、角色或角色和用户；按权限授权时Flag标记拥有该权限的对象
         private DataTable AllProject(DataSet data, DataRow op)
         {
-            DataTable dt = new DataTable("BaseSetDataTable");
-            dt.Columns.Add("Code");
-            dt.Columns.Add("Name");
-            dt.Columns.Add("ParentCode");
-            dt.Columns.Add("Flag");
+            DataTable dt = NewBaseSetDataTable("Code", "Name");
             string sRightClass = GetRightClass(data, op["SelectCmB2"].ToString());
             string sRightKey = null;
             if (op["strbutRight"].ToString() == "0")
