@@ -231,6 +231,15 @@ namespace ZENLEREX.Client.Gy.Tests
             Select(frm, "tvRight", "(0201)会计科");
             Assert.False(Node(frm, "tvUser", "(001)张三").Checked);
             Assert.True(Node(frm, "tvUser", "(003)王五").Checked);
+            //保存失败后再次授权，仍送出这些更改
+            Node(frm, "tvUser", "(003)王五").Checked = false;
+            File.Move(sDataFile, sDataFile + ".bak");
+            Press(frm, "SaveButton");
+            File.Move(sDataFile + ".bak", sDataFile);
+            Press(frm, "SaveButton");
+            Select(frm, "tvRight", "(01)总经办");
+            Select(frm, "tvRight", "(0201)会计科");
+            Assert.False(Node(frm, "tvUser", "(003)王五").Checked);
         }
 
         [Fact]

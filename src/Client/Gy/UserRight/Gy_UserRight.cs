@@ -579,13 +579,18 @@ namespace ZENLEREX.Client.Gy
                     foreach (DataRow r in rws)
                     {
                         dtTemp.Rows.Add(r.ItemArray);
-                        r["Flag"] = r["NewFlag"].ToString().Trim();
                     }
                     SaveDataSet.Tables.Add(dtTemp);
                 }
                 DataSet ReturnDataSet = new DataSet();
                 if (StaticVariable.sZENLEREXWebService.Execute(SaveDataSet, ref ReturnDataSet))
                 {
+                    //保存成功后才标记为已保存
+                    if (ObjectTable != null)
+                    {
+                        foreach (DataRow r in ObjectTable.Select("Flag<>NewFlag"))
+                            r["Flag"] = r["NewFlag"].ToString().Trim();
+                    }
                     MessageWindow.Show("授权成功！", StaticVariable.MessageBoxTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
                     return true;
                 }
