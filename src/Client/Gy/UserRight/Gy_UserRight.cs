@@ -432,8 +432,7 @@ namespace ZENLEREX.Client.Gy
             else
             {
                 DataTable dtCheck = CallRecursive(tvUser);
-                DataTable AllNode = null;
-                AllNode = GetParentCode2Cell(MenuListCodeScheme, dtCheck);
+                DataTable AllNode = GetParentCode2Cell(MenuListCodeScheme, dtCheck);
                 //----------
                 DataTable RightData = new DataTable("TreeTable");
                 RightData.Columns.Add("Code");
@@ -693,8 +692,6 @@ namespace ZENLEREX.Client.Gy
             if (tvRight.Nodes.Count > 0)
                 sRightCode = tvRight.SelectedNode.Tag.ToString();
             string sUserOrRole = txtUserRole.Text.Trim().Replace("'", "''");
-            string ig = comUserOrRole.SelectedIndex.ToString();
-            ig = ig.Substring(0, 1);
             string sRightCmb = comRight.Text;
             sRightCmb = sRightCmb.Substring(3, sRightCmb.Length - 3);
             //----------
@@ -751,8 +748,7 @@ namespace ZENLEREX.Client.Gy
             {
                 if (StaticVariable.sZENLEREXWebService.Execute(SaveDataSet, ref ReturnDataSet))
                 {
-                    DataTable dtCodeHelp = new DataTable();
-                    dtCodeHelp = ReturnDataSet.Tables["BaseSetDataTable"];
+                    DataTable dtCodeHelp = ReturnDataSet.Tables["BaseSetDataTable"];
                     ObjectTable = dtCodeHelp.Copy();
                     if (SelectUserOrRight == 1)
                     {
@@ -811,7 +807,7 @@ namespace ZENLEREX.Client.Gy
                         {
                             sParentCodes = sParentCodes.Remove(sParentCodes.Length - 1, 1);
                             string sRowFilter = "Code LIKE '" + sUserOrRole + "%' OR NameToChar LIKE '" + sUserOrRole + "%' OR (ParentCode = '' AND Code IN (" + sParentCodes + "))";
-                            Row = Dt_UserRoleData.Select("Code LIKE '" + sUserOrRole + "%' OR NameToChar LIKE '" + sUserOrRole + "%' OR (ParentCode = '' AND Code IN (" + sParentCodes + "))", "ParentCode");
+                            Row = Dt_UserRoleData.Select(sRowFilter, "ParentCode");
                         }
                         break;
                     default://用户或者角色
@@ -824,8 +820,6 @@ namespace ZENLEREX.Client.Gy
                     DataTable dtCodeHelp = Dt_UserRoleData.Clone();
                     foreach (DataRow dr in Row)
                         dtCodeHelp.Rows.Add(dr.ItemArray);
-                    DataSet ds = new DataSet();
-                    ds.Tables.Add(dtCodeHelp);
                     AddUserTreeNode(dtCodeHelp, tv);
                 }
                 UserRoleChange = 0;
@@ -855,12 +849,6 @@ namespace ZENLEREX.Client.Gy
             tvTree.Nodes.Clear();
             tvTree.EndUpdate();
             //--
-            TreeNode rootNode = new TreeNode("");
-
-            sNameField = "RightName";
-            sKeyField = "RightCode";
-            sLinkField = "ParentCode";
-
             for (int i = 0; i < dtCodeHelp.Rows.Count; i++)
             {
                 DataRow dr = dtCodeHelp.Rows[i];
@@ -871,9 +859,8 @@ namespace ZENLEREX.Client.Gy
                 TreeNode newNode;
                 if (seltest == "单据权限")
                 {
-                    string a;
-                    a = sKey.Substring(0, sKey.IndexOf("-"));
-                    newNode = new TreeNode("(" + a + ")" + sName);
+                    string sRightCode = sKey.Substring(0, sKey.IndexOf("-"));
+                    newNode = new TreeNode("(" + sRightCode + ")" + sName);
                 }
                 else
                 {
@@ -1278,19 +1265,15 @@ namespace ZENLEREX.Client.Gy
         //权限树
         private TreeNode RightTreeGetRecursive(TreeNode treeNode, DataTable dt)
         {
-            string Cmd = "";
             if (treeNode.Tag != null)
             {
-                Cmd = comRight.Text;
-                Cmd = Cmd.Substring(3, Cmd.Length - 3);
-                DataRow[] row = dt.Select("");
                 string sNodeKey = treeNode.Tag.ToString().Trim();
-                row = dt.Select("RightCode='" + sNodeKey + "'");
+                DataRow[] row = dt.Select("RightCode='" + sNodeKey + "'");
                 if (row != null && row.Length > 0)
                 {
                     int check = int.Parse(row[0]["Flag"].ToString());
 
-                    treeNode.Checked = check == 1 ? true : false;
+                    treeNode.Checked = check == 1;
                 }
             }
             //--
@@ -1308,9 +1291,6 @@ namespace ZENLEREX.Client.Gy
         {
             int ibuttag = 1;
             //--检验从查询出来的权限集是否与所有权限一致
-            string seltest = comRight.Text;
-            seltest = seltest.Substring(3, seltest.Length - 3);
-
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 if (dt.Rows[i]["Flag"].ToString() == "0")
@@ -1359,8 +1339,7 @@ namespace ZENLEREX.Client.Gy
             DataSet ReturnDataSet = new DataSet();
             if (StaticVariable.sZENLEREXWebService.Execute(SaveDataSet, ref ReturnDataSet))
             {
-                DataTable dtCodeHelp = new DataTable();
-                dtCodeHelp = ReturnDataSet.Tables["BaseSetDataTable"];
+                DataTable dtCodeHelp = ReturnDataSet.Tables["BaseSetDataTable"];
                 if (dtCodeHelp != null)
                 {
                     comRight.DataSource = dtCodeHelp;
@@ -1391,7 +1370,7 @@ namespace ZENLEREX.Client.Gy
             tvUser.CheckBoxes = false;
             tvRight.CheckBoxes = true;
             //--
-            if (comUserOrRole.Text.ToString().Trim() != "2-角色和用户")
+            if (comUserOrRole.Text.Trim() != "2-角色和用户")
                 tvUser.ExpandAll();
         }
         //树的控制
