@@ -1381,11 +1381,11 @@ namespace ZENLEREX.Client.Gy
 
             if (tvRight.SelectedNode.Nodes.Count > 0 && sCmb == "单据权限" && butUserRole.Checked)
             {
-                toolBarBase.Buttons[0].Enabled = false;
+                SaveButton.Enabled = false;
             }
             else
             {
-                toolBarBase.Buttons[0].Enabled = true;
+                SaveButton.Enabled = true;
             }
             if (butUserRole.Checked)
                 QueryAllUserOperation(tvUser);
