@@ -387,15 +387,15 @@ namespace ZENLEREX.Client.Gy
         //获取权限选中数据
         private DataTable GetRightData()
         {
-            string seltest = comRight.Text;
-            seltest = seltest.Substring(3, seltest.Length - 3);
+            string sRightCmb = comRight.Text;
+            sRightCmb = sRightCmb.Substring(3, sRightCmb.Length - 3);
             if (butRight.Checked)
             {
                 DataTable dtCheck = CallRecursive(tvRight);
                 DataTable AllNode = null;
-                if (seltest == "功能权限" || seltest == "部门权限" || seltest == "物料分类权限" || seltest == "预算部门权限")
+                if (sRightCmb == "功能权限" || sRightCmb == "部门权限" || sRightCmb == "物料分类权限" || sRightCmb == "预算部门权限")
                 {
-                    MenuListCodeScheme = QueryCodeScheme(seltest);
+                    MenuListCodeScheme = QueryCodeScheme(sRightCmb);
                     AllNode = GetParentCode(MenuListCodeScheme, dtCheck);
                     MenuListCodeScheme = "";
                 }
@@ -407,14 +407,14 @@ namespace ZENLEREX.Client.Gy
                 DataTable RightData = new DataTable("TreeTable");
                 RightData.Columns.Add("Code");
                 RightData.Columns.Add("RightIndex");
-                if (seltest == "单据权限")
+                if (sRightCmb == "单据权限")
                     RightData.Columns.Add("BillRight");
                 DataRow Row = null;
                 for (int i = 0; i < AllNode.Rows.Count; i++)
                 {
                     Row = RightData.NewRow();
                     Row["Code"] = tvUser.SelectedNode.Tag.ToString();
-                    if (seltest == "单据权限")
+                    if (sRightCmb == "单据权限")
                     {
                         string sValue = AllNode.Rows[i]["Value"].ToString();
                         Row["RightIndex"] = sValue.Substring(0, sValue.IndexOf("-"));
@@ -520,8 +520,8 @@ namespace ZENLEREX.Client.Gy
             else//2
             {
                 //------
-                string seltest = comRight.Text;
-                seltest = seltest.Substring(3, seltest.Length - 3);
+                string sRightCmb = comRight.Text;
+                sRightCmb = sRightCmb.Substring(3, sRightCmb.Length - 3);
                 //------
                 DataTable LeftData = GetRightData();
                 //--
@@ -538,7 +538,7 @@ namespace ZENLEREX.Client.Gy
                 string sRightCode = "";
                 if (tvRight.Nodes.Count > 0)
                     sRightCode = tvRight.SelectedNode.Tag.ToString();
-                if (!"单据权限".Equals(seltest))
+                if (!"单据权限".Equals(sRightCmb))
                 {
                     dtOperaRow["RightCode"] = sRightCode;
                     dtOperation.Columns.Add("BillRight");
@@ -839,11 +839,11 @@ namespace ZENLEREX.Client.Gy
             string sLinkField = "ParentCode";
             string sLinkValue = "";
             //--
-            string seltest = comRight.Text;
-            if (seltest.Length <= 3)
+            string sRightCmb = comRight.Text;
+            if (sRightCmb.Length <= 3)
                 return;
-            seltest = seltest.Substring(3, seltest.Length - 3);
-            _curcmbright = seltest;
+            sRightCmb = sRightCmb.Substring(3, sRightCmb.Length - 3);
+            _curcmbright = sRightCmb;
             //------
             tvTree.BeginUpdate();
             tvTree.Nodes.Clear();
@@ -857,7 +857,7 @@ namespace ZENLEREX.Client.Gy
                 sLinkValue = dr[sLinkField].ToString().Trim();
                 int iForCheck = int.Parse(dr["Flag"].ToString());
                 TreeNode newNode;
-                if (seltest == "单据权限")
+                if (sRightCmb == "单据权限")
                 {
                     string sRightCode = sKey.Substring(0, sKey.IndexOf("-"));
                     newNode = new TreeNode("(" + sRightCode + ")" + sName);
@@ -881,7 +881,7 @@ namespace ZENLEREX.Client.Gy
                     n.Nodes.Add(newNode);
                 }
             }
-            if (seltest == "功能权限")
+            if (sRightCmb == "功能权限")
                 return;
             TreeNodeCollection tvNodes = tvTree.Nodes;
             foreach (TreeNode tn in tvNodes)
