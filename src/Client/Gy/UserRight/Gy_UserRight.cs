@@ -1067,7 +1067,6 @@ namespace ZENLEREX.Client.Gy
             AllNode.Columns.Add("Value");
             DataRow AddNew = null;
             //查询条件处理
-            int icodelength = CodeRule.Length;
             int irighttag = 0;
             int isum = 0;
             string sTag = "";
